@@ -133,7 +133,7 @@ public class GameTests {
         Assert.DoesNotContain("music", Play("click", "press Pause", "press Music", "press Sound"));
         Assert.False(DataStorage.instance.music_Settings || DataStorage.instance.sound_Settings);
         Assert.Contains("quit: Quit the episode? Yes (Yes), No (No)", Play("press Quit"));
-        Assert.Contains("pause:", Play("press No"));
+        Assert.Contains("pause:", Play("press No", "focus off"));
         Assert.Contains("narrator: Monday morning.", Play("press Replay", "wait 3"));
         Assert.StartsWith("scene: Home", Play("press Pause", "press Quit", "press Yes"));
         Assert.Equal(2, Episode(1).path_Iteration);
@@ -157,7 +157,11 @@ public class GameTests {
         Play("press Sound");
         Assert.DoesNotContain("ClickSound", Play("press Resume"));
         Assert.Contains("Music music_On, Sound sound_Off", Play("press Pause", "press Quit", "press Yes"));
-        Assert.Contains("Music music_Off, Sound sound_On", Play("press Music", "press Sound"));
+        Assert.Contains("Music music_Off, Sound sound_On", Play("press Music", "press Sound", "focus off"));
+        Engine.Clear();
+        Program.Boot();
+        Assert.False(DataStorage.instance.music_Settings);
+        Assert.True(DataStorage.instance.sound_Settings);
     }
 
     [Theory]
