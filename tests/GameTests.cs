@@ -36,6 +36,7 @@ public class GameTests {
 
     // as the Home menu does: the episode's progress set, then the Game scene loaded
     static void StartAt(int episode, int iteration, string language = "English") {
+        Engine.Clear();
         Program.Boot("Ana", language, episode + "");
         DataStorage.instance.episode_List.Find(e => e.episode_ID == episode).path_Iteration = iteration;
         SceneManager.LoadScene(Constants.GAME_SCENE);
