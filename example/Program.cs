@@ -98,7 +98,7 @@ public static class Program {
         }
 
         if (game.chooser.transform.position == game.chooser_Active.position)
-            lines.Add("choices: " + string.Join(", ", game.choices.Where(c => c.GetComponent<TextMeshProUGUI>().text != null).Select(c => c.gameObject.name + " " + c.GetComponent<TextMeshProUGUI>().text)));
+            lines.Add("choices: " + string.Join(", ", game.choices.Select(c => (c.gameObject.name, c.GetComponent<TextMeshProUGUI>().text)).Where(c => c.text != null).Select(c => c.name + " " + c.text)));
         if (game.flash_Screen.activeSelf) lines.Add("flash");
         if (game.pausePanel.activeInHierarchy) lines.Add("pause: " + Labels("Resume", "Replay", "Music", "Sound", "Quit"));
         if (game.quitPanel.activeInHierarchy) lines.Add("quit: " + LocalizationManager.instance.localizedText["QuitQuestion"] + " " + Labels("Yes", "No"));

@@ -38,7 +38,7 @@ public class GameTests {
     static void StartAt(int episode, int iteration, string language = "English") {
         Engine.Clear();
         Program.Boot("Ana", language, episode + "");
-        DataStorage.instance.episode_List.Find(e => e.episode_ID == episode).path_Iteration = iteration;
+        Episode(episode).path_Iteration = iteration;
         SceneManager.LoadScene(Constants.GAME_SCENE);
         Play("wait 3");
     }
