@@ -476,7 +476,7 @@ public class GameManager : MonoBehaviour {
         }
 
         yield return new WaitForSeconds(2f);
-        yield return new WaitUntil(() => Input.GetMouseButtonDown(0));
+        yield return new WaitUntil(() => can_Proceed && Input.GetMouseButtonDown(0));
         
         GetComponent<AudioSource>().Stop();
         

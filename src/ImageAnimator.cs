@@ -124,6 +124,7 @@ public class ImageAnimator : MonoBehaviour
 			iLastAnimation = animIndex;
 			bChangingFrame = false;
 			iFrame = 0;
+			pong = false;
 		}
 
 		if (!bChangingFrame)
@@ -171,6 +172,8 @@ public class ImageAnimator : MonoBehaviour
 
 			if (playNext)
 				StartCoroutine(ChangeSprite(animIndex));
+			else
+				Stop();
 		}
 	}
 

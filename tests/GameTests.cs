@@ -80,6 +80,13 @@ public class GameTests {
         Assert.Contains("sound: Alarm\nbackground: multiple Backgrounds/Room, middle\nnarrator: Beep! Beep! The alarm clock rings.", Next(1));
         Assert.Contains("sound: Alarm", Play("wait 10"));
         Assert.DoesNotContain("Alarm", Play("click", "wait 4"));
+
+        // a tap while a long alarm line is still typed waits for it, and the next tap plays the next line
+        StartAt(1, 1);
+        Episode(1).path_List[0].iteration_List[1].dialogue_List[0] = new string('!', 100);
+        Play("click", "wait 2.2", "click", "wait 4");
+        Assert.Contains("player Characters/1/0/0: I'm Ana, and I'm late again!", Next(1));
+        Assert.Contains("player Characters/1/0/2 (thought): Maybe nobody will notice...", Next(1));
     }
 
     [Fact]
@@ -198,7 +205,22 @@ public class GameTests {
         for (int i = 0; i < 50; i++, Engine.Run(Engine.frame))
             if (shown.LastOrDefault() != animator.GetComponent<Image>().sprite.name) shown.Add(animator.GetComponent<Image>().sprite.name);
         Assert.StartsWith(frames, string.Join(" ", shown));
-        Assert.True(animator.isPlaying);
+        Assert.Equal(wrap != WrapMode.Default, animator.isPlaying);
+    }
+
+    [Fact]
+    public void ImageAnimatorReplaysAnEndedOnceAndPlaysTheNextForwardsAfterAPingPong() {
+        var animator = Animator(WrapMode.Default);
+        Engine.Run(1);
+        animator.Play(0);
+        Assert.Equal(("a", true), (animator.GetComponent<Image>().sprite.name, animator.isPlaying));
+
+        animator = Animator(WrapMode.PingPong);
+        animator.animList[1].wrapMode = WrapMode.Loop;
+        Engine.Run(0.35f);
+        animator.Play("second");
+        Engine.Run(0.15f);
+        Assert.Equal("e", animator.GetComponent<Image>().sprite.name);
     }
 
     [Fact]
