@@ -20,7 +20,7 @@ public static class Constants {
 
     //ANIMATIONS
     public const int ANIMATION_NONE = 0;
-    public const int ANIAMTION_CHANGEBG = 1;
+    public const int ANIMATION_CHANGEBG = 1;
     public const int ANIMATION_CLOUD = 2;
     public const int ANIMATION_FLASH = 3;
     public const int ANIMATION_END = 4;

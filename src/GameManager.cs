@@ -189,9 +189,9 @@ public class GameManager : MonoBehaviour {
 
         can_Proceed = false;
         
-        if(current_Iteration.animation_ID == Constants.ANIMATION_NONE || current_Iteration.animation_ID == Constants.ANIAMTION_CHANGEBG || current_Iteration.animation_ID == Constants.ANIMATION_CLOUD) {
+        if(current_Iteration.animation_ID == Constants.ANIMATION_NONE || current_Iteration.animation_ID == Constants.ANIMATION_CHANGEBG || current_Iteration.animation_ID == Constants.ANIMATION_CLOUD) {
 
-            if(current_Iteration.animation_ID == Constants.ANIAMTION_CHANGEBG) {
+            if(current_Iteration.animation_ID == Constants.ANIMATION_CHANGEBG) {
                 SetBackground();
             }
 
