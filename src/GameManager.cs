@@ -155,7 +155,7 @@ public class GameManager : MonoBehaviour {
         SceneManager.LoadScene(Constants.GAME_SCENE);
     }
 
-    private IEnumerator TextWritter(string txt, TextMeshProUGUI text_Object) {
+    private IEnumerator TextWriter(string txt, TextMeshProUGUI text_Object) {
         
         text_Object.text = string.Empty;
         yield return new WaitForSeconds(0.5f);
@@ -216,20 +216,20 @@ public class GameManager : MonoBehaviour {
 
                     switch (DataStorage.instance.language) {
                         case Language.English:
-                            StartCoroutine(TextWritter(current_Iteration.dialogue_List[0], narator_Text));
+                            StartCoroutine(TextWriter(current_Iteration.dialogue_List[0], narator_Text));
                         break;
                         case Language.Serbian:
-                            StartCoroutine(TextWritter(current_Iteration.dialogue_List[1], narator_Text));
+                            StartCoroutine(TextWriter(current_Iteration.dialogue_List[1], narator_Text));
                         break;
                     }
                 }
                 else {
                     switch (DataStorage.instance.language) {
                         case Language.English:
-                            StartCoroutine(TextWritter(current_Iteration.dialogue_List[0], narator_Text));
+                            StartCoroutine(TextWriter(current_Iteration.dialogue_List[0], narator_Text));
                         break;
                         case Language.Serbian:
-                            StartCoroutine(TextWritter(current_Iteration.dialogue_List[1], narator_Text));
+                            StartCoroutine(TextWriter(current_Iteration.dialogue_List[1], narator_Text));
                         break;
                     }
                 }
@@ -265,10 +265,10 @@ public class GameManager : MonoBehaviour {
 
                     switch (DataStorage.instance.language) {
                         case Language.English:
-                            StartCoroutine(TextWritter(current_Iteration.dialogue_List[0], player_Text));
+                            StartCoroutine(TextWriter(current_Iteration.dialogue_List[0], player_Text));
                         break;
                         case Language.Serbian:
-                            StartCoroutine(TextWritter(current_Iteration.dialogue_List[1], player_Text));
+                            StartCoroutine(TextWriter(current_Iteration.dialogue_List[1], player_Text));
                         break;
                     }
                 }
@@ -278,10 +278,10 @@ public class GameManager : MonoBehaviour {
 
                     switch (DataStorage.instance.language) {
                         case Language.English:
-                            StartCoroutine(TextWritter(current_Iteration.dialogue_List[0], player_Text));
+                            StartCoroutine(TextWriter(current_Iteration.dialogue_List[0], player_Text));
                         break;
                         case Language.Serbian:
-                            StartCoroutine(TextWritter(current_Iteration.dialogue_List[1], player_Text));
+                            StartCoroutine(TextWriter(current_Iteration.dialogue_List[1], player_Text));
                         break;
                     }
                 }
@@ -322,10 +322,10 @@ public class GameManager : MonoBehaviour {
 
                         switch (DataStorage.instance.language) {
                             case Language.English:
-                                StartCoroutine(TextWritter(current_Iteration.dialogue_List[0], character_Text));
+                                StartCoroutine(TextWriter(current_Iteration.dialogue_List[0], character_Text));
                             break;
                             case Language.Serbian:
-                                StartCoroutine(TextWritter(current_Iteration.dialogue_List[1], character_Text));
+                                StartCoroutine(TextWriter(current_Iteration.dialogue_List[1], character_Text));
                             break;
                         }
                     }
@@ -336,10 +336,10 @@ public class GameManager : MonoBehaviour {
 
                         switch (DataStorage.instance.language) {
                             case Language.English:
-                                StartCoroutine(TextWritter(current_Iteration.dialogue_List[0], character_Text));
+                                StartCoroutine(TextWriter(current_Iteration.dialogue_List[0], character_Text));
                             break;
                             case Language.Serbian:
-                                StartCoroutine(TextWritter(current_Iteration.dialogue_List[1], character_Text));
+                                StartCoroutine(TextWriter(current_Iteration.dialogue_List[1], character_Text));
                             break;
                         }
                     }
@@ -356,10 +356,10 @@ public class GameManager : MonoBehaviour {
 
                         switch (DataStorage.instance.language) {
                             case Language.English:
-                                StartCoroutine(TextWritter(current_Iteration.dialogue_List[0], character_Text));
+                                StartCoroutine(TextWriter(current_Iteration.dialogue_List[0], character_Text));
                             break;
                             case Language.Serbian:
-                                StartCoroutine(TextWritter(current_Iteration.dialogue_List[1], character_Text));
+                                StartCoroutine(TextWriter(current_Iteration.dialogue_List[1], character_Text));
                             break;
                         }
                     }
@@ -368,10 +368,10 @@ public class GameManager : MonoBehaviour {
 
                         switch (DataStorage.instance.language) {
                             case Language.English:
-                                StartCoroutine(TextWritter(current_Iteration.dialogue_List[0], character_Text));
+                                StartCoroutine(TextWriter(current_Iteration.dialogue_List[0], character_Text));
                             break;
                             case Language.Serbian:
-                                StartCoroutine(TextWritter(current_Iteration.dialogue_List[1], character_Text));
+                                StartCoroutine(TextWriter(current_Iteration.dialogue_List[1], character_Text));
                             break;
                         }
                     }
@@ -468,10 +468,10 @@ public class GameManager : MonoBehaviour {
 
         switch (DataStorage.instance.language) {
             case Language.English:
-                StartCoroutine(TextWritter(current_Iteration.dialogue_List[0], narator_Text));
+                StartCoroutine(TextWriter(current_Iteration.dialogue_List[0], narator_Text));
             break;
             case Language.Serbian:
-                StartCoroutine(TextWritter(current_Iteration.dialogue_List[1], narator_Text));
+                StartCoroutine(TextWriter(current_Iteration.dialogue_List[1], narator_Text));
             break;
         }
 
