@@ -24,16 +24,16 @@ public class LocalNotification : MonoBehaviour {
 	{
 		AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-		AndroidJavaObject unityObject1 = new AndroidJavaObject("com.myawesomenotifications.AlarmReceiver");
-		unityObject1.CallStatic ("setNotificationWithThreeDayRepetition", gameName, descriptionText, activity);
+		AndroidJavaObject unityObject = new AndroidJavaObject("com.myawesomenotifications.AlarmReceiver");
+		unityObject.CallStatic ("setNotificationWithThreeDayRepetition", gameName, descriptionText, activity);
 	}
 
 	public void CancelNotifications(int ID)
 	{
 		AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-		AndroidJavaObject unityObject1 = new AndroidJavaObject("com.myawesomenotifications.AlarmReceiver");
-		unityObject1.CallStatic ("CancelNotification", ID, activity);
-		unityObject1.CallStatic ("cancelBadge", activity);
+		AndroidJavaObject unityObject = new AndroidJavaObject("com.myawesomenotifications.AlarmReceiver");
+		unityObject.CallStatic ("CancelNotification", ID, activity);
+		unityObject.CallStatic ("cancelBadge", activity);
 	}
 }
