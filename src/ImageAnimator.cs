@@ -165,7 +165,7 @@ public class ImageAnimator : MonoBehaviour
 
 			mainsprite.sprite = spriteAnim.images[iFrame];
 
-			yield return new WaitForSeconds(1f / (float)spriteAnim.fps);
+			yield return new WaitForSeconds(1f / spriteAnim.fps);
 
 			bChangingFrame = false;
 			iFrame += (pong) ? -1 : 1;
