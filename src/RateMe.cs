@@ -49,19 +49,18 @@ public class RateMe : MonoBehaviour {
     // Share
     public void OnButton_Share()
     {
-        string Productname = Application.productName;
-        string todo = string.Empty;
+        string storeLink = string.Empty;
         if (Store == SelectStore.Google_Play)
-            todo = "https://play.google.com/store/apps/details?id=" + bundleIdentifier;
+            storeLink = "https://play.google.com/store/apps/details?id=" + bundleIdentifier;
         else if (Store == SelectStore.Amazon_Store)
-            todo = "http://www.amazon.com/gp/mas/dl/android?p=" + bundleIdentifier;
+            storeLink = "http://www.amazon.com/gp/mas/dl/android?p=" + bundleIdentifier;
 
         AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
         AndroidJavaObject intentObject = new AndroidJavaObject("android.content.Intent");
         intentObject.Call<AndroidJavaObject>("setAction", intentClass.GetStatic<string>("ACTION_SEND"));
         intentObject.Call<AndroidJavaObject>("setType", "text/plain");
-        intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_SUBJECT"), Productname);
-        intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), todo);
+        intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_SUBJECT"), Application.productName);
+        intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), storeLink);
         AndroidJavaObject jChooser = intentClass.CallStatic<AndroidJavaObject>("createChooser", intentObject, Application.productName);
         AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject>("currentActivity");
