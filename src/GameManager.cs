@@ -161,7 +161,6 @@ public class GameManager : MonoBehaviour {
         yield return new WaitForSeconds(0.5f);
 
         string newText = string.Empty;
-        string tempText = string.Empty;
         int currentIndex = 0;
 
         if(txt.Contains(Constants.PLAYER)) {
@@ -173,9 +172,7 @@ public class GameManager : MonoBehaviour {
 
         while(currentIndex < newText.Length) {
             currentIndex++;
-            text_Object.text = newText;
-            tempText = text_Object.text.Insert(currentIndex, "<color=#00000000>");
-            text_Object.text = tempText;
+            text_Object.text = newText.Insert(currentIndex, "<color=#00000000>");
             yield return new WaitForSeconds(0.025f);
         }
 
