@@ -1,4 +1,4 @@
-// The jobs of ../shared/JOBS.md, played through the start's scenes on the stand-in engine, then the rules they rest on.
+// The game played through the start's scenes on the stand-in engine, then the rules it rests on.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
